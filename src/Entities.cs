@@ -42,9 +42,6 @@ namespace VELTADEX.Maintenance.Entities
 
 namespace VELTADEX.Maintenance.Entities.EntityModels
 {
-    /// <summary>
-    /// A visit's invoice data; times are in hours.
-    /// </summary>
     public class InterventionInvoiceEntityModel
     {
         public List<InterventionInvoiceMaterialEntityModel> Materials { get; set; }
@@ -83,9 +80,6 @@ namespace VELTADEX.DTO
 {
     public class Condominio
     {
-        /// <summary>
-        /// A VELTADEXKey holding the building's name.
-        /// </summary>
         public object Key { get; set; }
         public string Morada { get; set; }
     }

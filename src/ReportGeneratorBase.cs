@@ -33,10 +33,6 @@ namespace VELTADEX.Reports.Generators
         public string Message { get; private set; }
     }
 
-    /// <summary>
-    /// Renders the report definitions in Reports/ and tells subscribers when a report starts, ends
-    /// or is cancelled.
-    /// </summary>
     public abstract class ReportGeneratorBase
     {
         protected static readonly Logger log = LogManager.GetCurrentClassLogger();

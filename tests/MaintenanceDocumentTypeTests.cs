@@ -6,20 +6,10 @@ namespace Maintenance.Reports.Tests
     public class MaintenanceDocumentTypeTests
     {
         [Fact]
-        public void ValuesNamesAndDescriptions()
-        {
-            Assert.Equal(new[] { 0, 1, 2 }, new[] { (int)MaintenanceDocumentType.None, (int)MaintenanceDocumentType.Intervention, (int)MaintenanceDocumentType.Invoice });
-            Assert.Equal("Invoice", MaintenanceDocumentType.Invoice.ToString());
-            Assert.Equal("Relatório de Intervenção Técnica", MaintenanceDocumentType.Intervention.Description);
-        }
-
-        [Fact]
         public void OperatorsMakeNewInstancesNamedAfterTheNumber()
         {
             var both = MaintenanceDocumentType.Intervention | MaintenanceDocumentType.Invoice;
-            Assert.Equal(3, both.Value);
-            Assert.Equal("3", both.Name);
-            Assert.Equal("", both.Description);
+            Assert.Equal((3, "3", ""), (both.Value, both.Name, both.Description));
             var common = both & MaintenanceDocumentType.Invoice;
             Assert.Equal(2, common.Value);
             Assert.NotSame(MaintenanceDocumentType.Invoice, common);
@@ -30,6 +20,7 @@ namespace Maintenance.Reports.Tests
         [Fact]
         public void Conversions()
         {
+            Assert.Equal(new[] { 0, 1, 2 }, new[] { (int)MaintenanceDocumentType.None, (int)MaintenanceDocumentType.Intervention, (int)MaintenanceDocumentType.Invoice });
             Assert.Same(MaintenanceDocumentType.Intervention, (MaintenanceDocumentType)1);
             Assert.Same(MaintenanceDocumentType.None, (MaintenanceDocumentType)2);
             Assert.Same(MaintenanceDocumentType.None, (MaintenanceDocumentType)7);

@@ -17,8 +17,8 @@ namespace Microsoft.Reporting.WinForms
             Value = value;
         }
 
-        public string Name { get; private set; }
-        public string Value { get; private set; }
+        public string Name { get; }
+        public string Value { get; }
     }
 
     public class ReportDataSource
@@ -29,8 +29,8 @@ namespace Microsoft.Reporting.WinForms
             Value = value;
         }
 
-        public string Name { get; private set; }
-        public object Value { get; private set; }
+        public string Name { get; }
+        public object Value { get; }
     }
 
     public class LocalReport
@@ -45,10 +45,6 @@ namespace Microsoft.Reporting.WinForms
             parameters.AddRange(values);
         }
 
-        /// <summary>
-        /// Each declared parameter with its prompt and value, then each data set's rows, one line
-        /// a row with the fields the definition declares.
-        /// </summary>
         public byte[] Render(string format)
         {
             if (!string.Equals(format, "PDF", StringComparison.OrdinalIgnoreCase))
