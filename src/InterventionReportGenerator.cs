@@ -96,12 +96,14 @@ namespace VELTADEX.Maintenance.Reports
             return new MaintenanceDocumentType(and, and.ToString(), "");
         }
         /// <summary>
-        /// Only 1 maps back to Intervention; 2 (Invoice) and every other value come back as None.
+        /// 1 maps back to Intervention and 2 to Invoice; every other value comes back as None.
         /// </summary>
         public static explicit operator MaintenanceDocumentType(int value)
         {
             if (value == Intervention.Value)
                 return Intervention;
+            else if (value == Invoice.Value)
+                return Invoice;
             else
                 return None;
         }

@@ -58,6 +58,8 @@ namespace VELTADEX.Maintenance.Reports
                 // skips the save.
                 if (_token == CancellationToken.None || _token.IsCancellationRequested == false)
                     ret = GenerateInvoice(rep, doc);
+                else
+                    ret = false;
                 OnReportEnded(new GeraReportEventArgs(doc.Description));
             }
             catch (Exception ex)

@@ -22,7 +22,7 @@ namespace Maintenance.Reports.Tests
         {
             Assert.Equal(new[] { 0, 1, 2 }, new[] { (int)MaintenanceDocumentType.None, (int)MaintenanceDocumentType.Intervention, (int)MaintenanceDocumentType.Invoice });
             Assert.Same(MaintenanceDocumentType.Intervention, (MaintenanceDocumentType)1);
-            Assert.Same(MaintenanceDocumentType.None, (MaintenanceDocumentType)2);
+            Assert.Same(MaintenanceDocumentType.Invoice, (MaintenanceDocumentType)2);
             Assert.Same(MaintenanceDocumentType.None, (MaintenanceDocumentType)7);
             Assert.Throws<System.NullReferenceException>(() => (int)(MaintenanceDocumentType)null);
         }

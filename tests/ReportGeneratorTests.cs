@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -76,9 +77,9 @@ namespace Maintenance.Reports.Tests
             visits.Invoices[id] = invoice;
         }
 
-        private MaintenanceInvoiceReportGenerator Generator(IInterventionService service = null)
+        private MaintenanceInvoiceReportGenerator Generator(IInterventionService service = null, CancellationToken? token = null)
         {
-            var generator = new MaintenanceInvoiceReportGenerator(buildings, persistance, service ?? visits, new TLicenca { Nome = "Gestão Lda" });
+            var generator = new MaintenanceInvoiceReportGenerator(buildings, persistance, service ?? visits, new TLicenca { Nome = "Gestão Lda" }, token);
             generator.ReportStarted += (sender, e) => events.Add("started");
             generator.ReportEnded += (sender, e) => events.Add("ended");
             generator.ReportCancelled += (sender, e) => events.Add(e.Message);
@@ -96,11 +97,12 @@ namespace Maintenance.Reports.Tests
         }
 
         [Fact]
-        public async Task CancelsWhenNothingQualifiesOrTheServiceFails()
+        public async Task CancelsWhenNothingQualifiesTheServiceFailsOrTheTokenIsCancelled()
         {
             Assert.False(await Generator().GenerateInvoice(null, end, end.AddDays(9)));
             Assert.False(await Generator(new FailingInterventionService()).GenerateInvoice(null, start, end));
-            Assert.Equal(new[] { "started", "No reports to process!", "started", "service down" }, events);
+            Assert.False(await Generator(token: new CancellationToken(true)).GenerateInvoice(null, start, end));
+            Assert.Equal(new[] { "started", "No reports to process!", "started", "service down", "started", "ended" }, events);
             Assert.Empty(Directory.GetFiles(persistance.Folder, "*.pdf"));
         }
 
