@@ -53,8 +53,9 @@ namespace Microsoft.Reporting.WinForms
             XNamespace ns = report.Name.Namespace;
             var declared = report.Descendants(ns + "ReportParameter").ToDictionary(x => (string)x.Attribute("Name"), x => (string)x.Element(ns + "Prompt"));
             var lines = new List<string>();
-            foreach (ReportParameter parameter in parameters.Where(x => !declared.ContainsKey(x.Name)))
-                throw new ArgumentException($"The report parameter '{parameter.Name}' is not declared.");
+            ReportParameter unknown = parameters.FirstOrDefault(x => !declared.ContainsKey(x.Name));
+            if (unknown != null)
+                throw new ArgumentException($"The report parameter '{unknown.Name}' is not declared.");
             foreach (var parameter in declared)
                 lines.Add($"{parameter.Value ?? parameter.Key}: {parameters.LastOrDefault(x => x.Name == parameter.Key)?.Value}");
             foreach (ReportDataSource source in DataSources)
