@@ -26,8 +26,7 @@ namespace VELTADEX.Maintenance.Reports
         }
 
         /// <summary>
-        /// Any failure while rendering or mailing is swallowed, so the caller cannot tell whether
-        /// the technician got the mail.
+        /// Any failure while rendering or mailing is logged and thrown to the caller.
         /// </summary>
         public void GenerateIntervention(InterventionReport intervention, string technicianEmail)
         {
@@ -60,8 +59,10 @@ namespace VELTADEX.Maintenance.Reports
                     + System.Environment.NewLine + System.Environment.NewLine + "Junto enviamos o pedido de manutenção."
                     + System.Environment.NewLine + System.Environment.NewLine + "Sollatia Lda");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                log.Error(ex, "InterventionReportGenerator GenerateIntervention");
+                throw;
             }
         }
     }

@@ -44,9 +44,9 @@ namespace Maintenance.Reports.Tests
         }
 
         [Fact]
-        public void AFailureIsSwallowedAndSendsNothing()
+        public void AFailureIsThrownAndSendsNothing()
         {
-            Generate("not an address");
+            Assert.Throws<FormatException>(() => Generate("not an address"));
             Assert.Empty(Directory.GetFiles(persistance.MailFolder));
         }
     }
