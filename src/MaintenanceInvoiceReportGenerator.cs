@@ -88,9 +88,9 @@ namespace VELTADEX.Maintenance.Reports
                 if (_token != CancellationToken.None && _token.IsCancellationRequested == true)
                     return false;
 
-                // The file is saved under the Intervention type name, with "InterventionsInvoice"
-                // as the file label.
-                PersistanceHandler.SavePDF(MaintenanceDocumentType.Intervention.ToString(), null, bytes, "InterventionsInvoice");
+                // The file is saved under the Invoice type name, with "InterventionsInvoice" as the
+                // file label.
+                PersistanceHandler.SavePDF(tipodoc.ToString(), null, bytes, "InterventionsInvoice");
             }
             catch (Exception ex)
             {
@@ -148,11 +148,11 @@ namespace VELTADEX.Maintenance.Reports
                     }
                 }
                 // Only the first row of each visit is kept so that repeated material rows are not
-                // summed twice. Totals are grouped by name, so two buildings with the same name
-                // merge. Example: margin 1.5 h at rate 20 adds 30.
-                var reportSummaries = invoices.GroupBy(x => x.InterventionId, (key, g) => g.First()).GroupBy(x => x.CommonholdName).Select(x => new InvoiceReportSummary()
+                // summed twice. Totals are grouped by building. Example: margin 1.5 h at rate 20
+                // adds 30.
+                var reportSummaries = invoices.GroupBy(x => x.InterventionId, (key, g) => g.First()).GroupBy(x => (x.CommonholdId, x.CommonholdName)).Select(x => new InvoiceReportSummary()
                 {
-                    CommonholdName = x.Key,
+                    CommonholdName = x.Key.CommonholdName,
                     TotalTimeMargin = x.Sum(y => y.InterventionTimeMargin * y.TechnicianRate),
                     TotalTimeDeclared = x.Sum(y => y.InterventionTimeDeclared * y.TechnicianRate),
                     TotalMaterial = x.Sum(y => y.InterventionTotalMaterialPrice)
