@@ -38,7 +38,7 @@ namespace VELTADEX.Maintenance.Reports
 
         /// <summary>
         /// Returns false when nothing qualifies, on cancellation, or on error. The filter argument
-        /// is not used in the shown code.
+        /// is not used.
         /// </summary>
         public async Task<bool> GenerateInvoice(VELTADEX.Entities.Search.SearchFilter filter, DateTime start, DateTime end)
         {
